@@ -23,5 +23,65 @@ namespace Galrarix {
                 this["dwgtemplateCompanyName"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8000/")]
+        public string PartsServiceUrl {
+            get {
+                return ((string)(this["PartsServiceUrl"]));
+            }
+            set {
+                this["PartsServiceUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("data")]
+        public string LocalDataPath {
+            get {
+                return ((string)(this["LocalDataPath"]));
+            }
+            set {
+                this["LocalDataPath"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("SolidWorksModel")]
+        public global::Galrarix.CreateModelType CreateModelType {
+            get {
+                return ((global::Galrarix.CreateModelType)(this["CreateModelType"]));
+            }
+            set {
+                this["CreateModelType"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SaveModelPath {
+            get {
+                return ((string)(this["SaveModelPath"]));
+            }
+            set {
+                this["SaveModelPath"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool IsNeedTipModelSavePath {
+            get {
+                return ((bool)(this["IsNeedTipModelSavePath"]));
+            }
+            set {
+                this["IsNeedTipModelSavePath"] = value;
+            }
+        }
     }
 }
