@@ -38,6 +38,7 @@ namespace Galrarix.B
 		public ucProductInfoEx()
 		{
 			InitializeComponent();
+			ShowCreateType(((int)UserSysConfig.GetCreateModelType()).ToString(), "", false);
 
 			timerChkfull.Interval = new System.TimeSpan(0, 0, 1);
 			timerChkfull.Tick += new EventHandler(ChkModelIsFull);
@@ -239,7 +240,7 @@ namespace Galrarix.B
 				if (openFile != "")
 				{
 					AddMorePropetrys(ref CurrDimensionVal);
-					SolidWork.ReplyModelSw(openFile, CurrDimensionVal);
+					SolidWorks.ReplyModelSw(openFile, CurrDimensionVal);
 					ModelLog.Add(GetPro.ID, txtCreateSize.Text);
 				}
 				else
@@ -441,6 +442,8 @@ namespace Galrarix.B
 			wait.Visibility = Visibility.Visible;
 			GetPro = this.DataContext as PartsProductObj;
 			PartsProductObj product = GetPro;
+			IsExistsSwModel = product.IsExistsSwModel;
+			isExistsStepModel = product.IsExistsStepModel;
 			Task.Factory.StartNew(() =>
 			{
 				try
@@ -464,6 +467,8 @@ namespace Galrarix.B
 							gridInfo.RowDefinitions[1].Height = new GridLength(0);
 						if (gridcreate.Visibility == Visibility.Collapsed)
 							gridInfo.RowDefinitions[4].Height = new GridLength(0);
+						else if (IsExistsSwModel || isExistsStepModel)
+							gridInfo.RowDefinitions[4].Height = new GridLength(30);
 					}));
 					if (PartsLibraryClass.IsOnLineData)
 					{
@@ -510,12 +515,13 @@ namespace Galrarix.B
 		}
 		void BindParam()
 		{
-			List<ItemValue> listResult = null;
+			FilterBuyParams filter = ProdLib.FilterBuyParams(new ConfigEntity() { ProdID = GetPro.ID }, PartsLibraryClass.IsOffLine);
+			List<ItemValue> listResult = (List<ItemValue>)filter.LectotypeParams;
 			this.Dispatcher.Invoke(new Action(() =>
 			{
 				if (listResult != null)
 				{
-					ItemValue result = null;
+					ItemValue result = filter.IsSelected ? new ItemValue() { Value = filter.SkuName } : null;
 					if (result != null)
 					{
 						gridInfo.RowDefinitions[3].Height = new GridLength(15);
@@ -957,6 +963,7 @@ namespace Galrarix.B
 					WebAPI apiClient = WebAPI.GetClient(15000, false);
 					//下载进度
 					apiClient.DownloadProgressChanged += DownLoadedProgress;
+					apiClient.DownloadFile(dval.ModelUrl, filename);
 				}
 				catch (System.Exception)//掉线后处理
 				{
@@ -988,8 +995,7 @@ namespace Galrarix.B
 			{
 				Pbar.Dispatcher.Invoke(new Action(() =>
 				{
-					// The bar shows the remaining fraction, since its range is 0 to 1.
-					Pbar.Value = 1.0 - e.ReceiveProgress;
+					Pbar.Value = e.ReceiveProgress;
 				}));
 			}
 		}

@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace Galrarix.Wpf.Controls
+{
+    public class ImageButton : Button
+    {
+    }
+}
