@@ -74,7 +74,7 @@ namespace Galrarix.Api
         /// </summary>
         public static FilterBuyParams FilterBuyParams(ConfigEntity config, bool isOffLine)
         {
-            XElement product = PartsLibraryClass.Load("products/" + config.ProdID + ".xml", isOffLine);
+            XElement product = PartsLibraryClass.LoadProduct(config.ProdID, isOffLine);
             Dictionary<string, string> chosen = Chosen(config);
             List<ItemValue> items = new List<ItemValue>();
             foreach (XElement param in product.Elements("Param"))
@@ -111,7 +111,7 @@ namespace Galrarix.Api
         /// </summary>
         public static DimensionValue BuildFeatureModel(ConfigEntity config, bool isOffLine)
         {
-            XElement product = PartsLibraryClass.Load("products/" + config.ProdID + ".xml", isOffLine);
+            XElement product = PartsLibraryClass.LoadProduct(config.ProdID, isOffLine);
             Dictionary<string, string> chosen = Chosen(config);
             List<XElement> skus = Match(product, chosen, null);
             if (skus.Count != 1)

@@ -94,11 +94,12 @@ namespace Galrarix
         public static bool IsCanCreateModel(int limit)
         {
             int count = 0;
+            string today = Today();
             if (File.Exists(LogFile))
             {
                 foreach (string line in File.ReadLines(LogFile))
                 {
-                    if (line.StartsWith(Today()))
+                    if (line.StartsWith(today))
                     {
                         count++;
                     }

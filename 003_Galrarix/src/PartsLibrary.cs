@@ -39,6 +39,11 @@ namespace Galrarix
         {
             return XDocument.Load(DataSource(isOffLine) + file).Root;
         }
+
+        internal static XElement LoadProduct(int id, bool isOffLine)
+        {
+            return Load("products/" + id + ".xml", isOffLine);
+        }
     }
 
     public class PartsProductObj
@@ -53,7 +58,7 @@ namespace Galrarix
 
         internal static PartsProductObj Load(int id, bool isOffLine)
         {
-            XElement product = PartsLibraryClass.Load("products/" + id + ".xml", isOffLine);
+            XElement product = PartsLibraryClass.LoadProduct(id, isOffLine);
             return new PartsProductObj()
             {
                 ID = (int)product.Attribute("ID"),
@@ -118,7 +123,7 @@ namespace Galrarix
         public static List<string> GetYBTList(int id)
         {
             string source = PartsLibraryClass.DataSource(false);
-            return PartsLibraryClass.Load("products/" + id + ".xml", false).Elements("Image").Select(x => source + x.Value).ToList();
+            return PartsLibraryClass.LoadProduct(id, false).Elements("Image").Select(x => source + x.Value).ToList();
         }
     }
 
