@@ -316,16 +316,16 @@ namespace SetUp
             // 删除activex控件的share中删除对应文件删除
             try
             {
-                // Silently unregisters the control. Process.Start does not wait for regsvr32 to
-                // finish before the keys below are deleted.
-                Process.Start("regsvr32", " /s /u \"" + this.InstallerPath + "MdActivex.ocx\"");
+                // Silently unregisters the control, waiting for regsvr32 to finish before the keys
+                // below and the control file are deleted.
+                Process.Start("regsvr32", " /s /u \"" + this.InstallerPath + "MdActivex.ocx\"").WaitForExit();
             }
             catch(Exception ex)
             {
             }
             // Each registry group sits in its own try, so a missing key in one group does not stop
-            // the others. DeleteSubKeyTree(name, true) throws when the key does not exist. Within
-            // one try, the first throw skips the remaining deletions of that block.
+            // the others. DeleteSubKeyTree(name, true) throws when the key does not exist, so a
+            // group of several keys passes false and a missing key does not skip the rest.
             try
             {
                 string ActiveX = "MDACTIVEX.MdActivexCtrl.1";
@@ -348,9 +348,9 @@ namespace SetUp
             try
             {
                 string ssubkey = "SOFTWARE\\Wow6432Node\\MozillaPlugins\\@calbevio.com/md-protocol";
-                Registry.LocalMachine.DeleteSubKeyTree(ssubkey, true);
+                Registry.LocalMachine.DeleteSubKeyTree(ssubkey, false);
                 ssubkey = "SOFTWARE\\MozillaPlugins\\@calbevio.com/md-protocol";
-                Registry.LocalMachine.DeleteSubKeyTree(ssubkey, true);
+                Registry.LocalMachine.DeleteSubKeyTree(ssubkey, false);
             }
             catch(Exception ex)
             {
@@ -360,8 +360,8 @@ namespace SetUp
             {
                 string mp = ".mp";
                 string classroot = "MdPlugin";
-                Registry.ClassesRoot.DeleteSubKeyTree(mp, true);
-                Registry.ClassesRoot.DeleteSubKeyTree(classroot, true);
+                Registry.ClassesRoot.DeleteSubKeyTree(mp, false);
+                Registry.ClassesRoot.DeleteSubKeyTree(classroot, false);
             }
             catch(Exception ex)
             {
@@ -371,11 +371,9 @@ namespace SetUp
             {
                 string mdz = ".mdz";
                 string classroot = "MdModel";
-                // DeleteSubKey, unlike DeleteSubKeyTree, throws if the key has subkeys. In that
-                // case .mdz and the class key below are not reached either.
-                Registry.ClassesRoot.DeleteSubKey(".md");
-                Registry.ClassesRoot.DeleteSubKeyTree(mdz, true);
-                Registry.ClassesRoot.DeleteSubKeyTree(classroot, true);
+                Registry.ClassesRoot.DeleteSubKeyTree(".md", false);
+                Registry.ClassesRoot.DeleteSubKeyTree(mdz, false);
+                Registry.ClassesRoot.DeleteSubKeyTree(classroot, false);
             }
             catch(Exception ex)
             {
@@ -441,8 +439,8 @@ namespace SetUp
             // 卸载时检测程序是否还在运行，如果是退出运行
             Process[] procList = Process.GetProcessesByName("mdb");
             // Running copies are killed before any file is deleted, otherwise their loaded files
-            // stay locked. Kill returns without waiting for the process to exit. Declining leaves
-            // everything untouched.
+            // stay locked. Each one is waited for after Kill, since Kill does not wait for the exit.
+            // Declining leaves everything untouched.
             if(procList != null && procList.Length > 0)
             {
                 if(Galrarix.MessageBoxEx.Show("检测到程序还在运行，是否退出程序并卸载？", "卸载" + this.ProductName, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
@@ -450,6 +448,7 @@ namespace SetUp
                     foreach(Process pp in procList)
                     {
                         pp.Kill();
+                        pp.WaitForExit();
                     }
                 }
                 else
@@ -487,12 +486,12 @@ namespace SetUp
             ShowState(UnInstallerState.UnInstalling);
             ShowProgress(10);
             this.ShowLog("开始卸载...");
-            this.ShowLog("删除安装文件...");
-            DeleteLastFiles();
-            ShowProgress(60);
-            Thread.Sleep(1 * 300);
             this.ShowLog("删除注册表...");                   // 注册表删除
             DeleteRegister();
+            ShowProgress(60);
+            Thread.Sleep(1 * 300);
+            this.ShowLog("删除安装文件...");
+            DeleteLastFiles();
             ShowProgress(80);
             Thread.Sleep(1 * 300);
             this.ShowLog("删除快捷方式...");
