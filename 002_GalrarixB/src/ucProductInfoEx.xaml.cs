@@ -44,6 +44,7 @@ namespace Galrarix.B
 			timerChkfull.Tick += new EventHandler(ChkModelIsFull);
 			timerChkfull.Start();
 			this.Loaded += new RoutedEventHandler(LoadData);
+			this.Unloaded += (s, e) => timerChkfull.Stop();
 		}
 
 		#endregion
@@ -221,8 +222,8 @@ namespace Galrarix.B
 		}
 		/// <summary>
 		/// The save path is asked for before anything is extracted, so a cancelled dialog leaves
-		/// the package in place. This path deletes only the package; GetModelFileName removes the
-		/// extraction folder.
+		/// the package in place. GetModelFileName removes the extraction folder on success; after
+		/// a failure it is removed here with the package.
 		/// </summary>
 		void OpenSwModel()
 		{
@@ -254,6 +255,8 @@ namespace Galrarix.B
 			try
 			{
 				File.Delete(ModelZipPath);
+				if (Directory.Exists(extractPath))
+					Directory.Delete(extractPath, true);
 			}
 			catch (System.Exception)
 			{
@@ -426,6 +429,7 @@ namespace Galrarix.B
 		}
 		void LoadData(object sender, RoutedEventArgs e)
 		{
+			timerChkfull.Start();
 			if (loadType == IsHasComp.NoComp)
 				gridInfo.RowDefinitions[1].Height = new GridLength(0);
 			// The create-model row starts collapsed, and SetEnabledCreateBtn keeps it collapsed
@@ -775,7 +779,7 @@ namespace Galrarix.B
 						{
 							ucChooseSize uc = ListParam.Children[i] as ucChooseSize;
 							ItemValue oldvalue = uc.DataContext as ItemValue;
-							ItemValue newitem = ListResult.Find(x => x.ID == oldvalue.ID);
+							ItemValue newitem = ListResult?.Find(x => x.ID == oldvalue.ID);
 							if (newitem != null)
 							{
 								if (newitem.Type == Api.ItemType.Fixed)
