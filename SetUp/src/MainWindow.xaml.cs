@@ -217,11 +217,11 @@ namespace SetUp
             // it after exit.
             if(info.GetDirectories().Length > 0)
             {
-                DirectoryInfo[] files = info.GetDirectories();
-                for(int i = 0; i < files.Length; i++)
+                DirectoryInfo[] dirs = info.GetDirectories();
+                for(int i = 0; i < dirs.Length; i++)
                 {
-                    ShowLog("删除" + files[i].Name);
-                    files[i].Delete(true);
+                    ShowLog("删除" + dirs[i].Name);
+                    dirs[i].Delete(true);
                 }
             }
             if(info.GetFiles().Length > 0)
@@ -249,10 +249,10 @@ namespace SetUp
         {
             if(info.GetDirectories().Length > 0)
             {
-                DirectoryInfo[] files = info.GetDirectories();
-                for(int i = 0; i < files.Length; i++)
+                DirectoryInfo[] dirs = info.GetDirectories();
+                for(int i = 0; i < dirs.Length; i++)
                 {
-                    DeleteFile(files[i]);
+                    DeleteFile(dirs[i]);
                 }
                 return;
             }
@@ -282,10 +282,10 @@ namespace SetUp
         {
             if(info.GetDirectories().Length > 0)
             {
-                DirectoryInfo[] files = info.GetDirectories();
-                for(int i = 0; i < files.Length; i++)
+                DirectoryInfo[] dirs = info.GetDirectories();
+                for(int i = 0; i < dirs.Length; i++)
                 {
-                    DeleteDir(files[i]);
+                    DeleteDir(dirs[i]);
                 }
                 try
                 {
@@ -338,8 +338,7 @@ namespace SetUp
             // delete md
             try
             {
-                string md = "md";
-                Registry.ClassesRoot.DeleteSubKeyTree(md, true);
+                Registry.ClassesRoot.DeleteSubKeyTree("md", true);
             }
             catch(Exception ex)
             {
@@ -358,9 +357,8 @@ namespace SetUp
             // 删除md3插件反注册.md ,.mp注册
             try
             {
-                string mp = ".mp";
                 string classroot = "MdPlugin";
-                Registry.ClassesRoot.DeleteSubKeyTree(mp, false);
+                Registry.ClassesRoot.DeleteSubKeyTree(".mp", false);
                 Registry.ClassesRoot.DeleteSubKeyTree(classroot, false);
             }
             catch(Exception ex)
@@ -369,10 +367,9 @@ namespace SetUp
 
             try
             {
-                string mdz = ".mdz";
                 string classroot = "MdModel";
                 Registry.ClassesRoot.DeleteSubKeyTree(".md", false);
-                Registry.ClassesRoot.DeleteSubKeyTree(mdz, false);
+                Registry.ClassesRoot.DeleteSubKeyTree(".mdz", false);
                 Registry.ClassesRoot.DeleteSubKeyTree(classroot, false);
             }
             catch(Exception ex)
@@ -383,8 +380,8 @@ namespace SetUp
             {
                 // Removes the entry under the standard Windows uninstall key in HKLM. Write access
                 // there needs elevation; without it the error is swallowed.
-                string DisplayName = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" + StandFileName;
-                Registry.LocalMachine.DeleteSubKeyTree(DisplayName, true);
+                string uninstallKey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" + StandFileName;
+                Registry.LocalMachine.DeleteSubKeyTree(uninstallKey, true);
             }
             catch(Exception ex)
             {
@@ -650,7 +647,7 @@ namespace SetUp
         private void ChkUpdate(object sender, RoutedEventArgs e)
         {
             RadioButton check = sender as RadioButton;
-            if((sender as RadioButton).Name == "chkUpdate")
+            if(check.Name == "chkUpdate")
             {
                 imgbj.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/卸载;component/images/mdt_01.png", UriKind.RelativeOrAbsolute));
             }
@@ -666,7 +663,7 @@ namespace SetUp
             {
                 // Must match the real uninstaller file name, or the self-delete batch removes
                 // nothing.
-                return this.InstallerPath + "卸载.exe";
+                return this.InstallerPath + UnInstallerExeName;
             }
         }
 
