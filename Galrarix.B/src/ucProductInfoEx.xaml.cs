@@ -550,7 +550,7 @@ namespace Galrarix.B
 					foreach (ItemValue item in listResult)
 					{
 						ucChooseSize uc = new ucChooseSize() { DataContext = item };
-						uc.EventCheckd += new CheckDelegate(Tmp_EventCheckd);
+						uc.EventCheckd += new CheckDelegate(ChooseSize_EventCheckd);
 						this.ListParam.Children.Add(uc);
 					}
 				}
@@ -744,7 +744,7 @@ namespace Galrarix.B
 		/// a SKU name, which enables generation. The option controls are then refreshed, and
 		/// options that become Fixed are hidden.
 		/// </summary>
-		void Tmp_EventCheckd(string ID, string Value)
+		void ChooseSize_EventCheckd(string ID, string Value)
 		{
 			wait.Visibility = Visibility.Visible;
 			ConfigEntity ConfigEntityParam = GetChooseParam(ID);
@@ -846,9 +846,7 @@ namespace Galrarix.B
 							break;
 						case Api.ItemType.List:
 							param.ID = pa.ID;
-							string list = "";
-							list = MdConvert.ToString(uc.cbx.SelectedItem, "");
-							param.Value = list;
+							param.Value = MdConvert.ToString(uc.cbx.SelectedItem, "");
 							break;
 					}
 					getChooseP.SelConfigs.Add(param);
@@ -948,15 +946,14 @@ namespace Galrarix.B
 			string sizeText = txtCreateSize.Text;
 			Task.Factory.StartNew(() =>
 			{
-				String filePath = "";
 				string filename = "";
 				if (createType == CreateModelType.SolidWorksModel)
 				{
-					filename = filePath + "mx.mdprt";
+					filename = "mx.mdprt";
 				}
 				else
 				{
-					filename = filePath + sizeText + ".mdstp";
+					filename = sizeText + ".mdstp";
 				}
 				if (File.Exists(filename))
 					File.Delete(filename);
@@ -1041,8 +1038,7 @@ namespace Galrarix.B
 				return;
 			}
 			MenuItem item = sender as MenuItem;
-			string menuname = item.Name;
-			ShowCreateType(item.Tag.ToString(), menuname, true);
+			ShowCreateType(item.Tag.ToString(), item.Name, true);
 			UserSysConfig.SetCreateModelType(createType);
 			btnCreateModel_Click(null, null);
 		}
@@ -1050,7 +1046,7 @@ namespace Galrarix.B
 		private void SetSaveDir(object sender, RoutedEventArgs e)
 		{
 			WinModelSavePath WinSavePath = new WinModelSavePath();
-			bool? res = WinSavePath.ShowDialog();
+			WinSavePath.ShowDialog();
 		}
 		#endregion
 	}
