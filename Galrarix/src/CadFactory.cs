@@ -45,10 +45,9 @@ namespace Galrarix
         public static ICadSoftObj GetCadSoftObj()
         {
             ICadSoftObj CadObj = null;
-            System.Diagnostics.Process[] myproc = Process.GetProcesses();
             // No break: if several supported packages are running, the one whose process comes
             // last in the list wins, and every match builds a fresh adapter.
-            foreach (Process thisproc in myproc)
+            foreach (Process thisproc in Process.GetProcesses())
             {
                 // ProcessName carries no ".exe" extension, so the bare executable name is
                 // compared, ignoring case.
